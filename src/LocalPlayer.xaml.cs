@@ -1,10 +1,12 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using System.Windows.Threading;
 using AppSettings;
 using belreren.Helpers;
 using belreren.M3U;
@@ -23,6 +25,81 @@ namespace belreren.Pages.VideoPlayer
     /// <seealso cref="System.Windows.Markup.IComponentConnector" />
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
+        private readonly Player _player;
+        private readonly ObservableRangeCollection<M3UEntry> _liveCollectionEntry;
+        private readonly DispatcherTimer _mouseMoveTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
+        private readonly DispatcherTimer _clockTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        private readonly Storyboard _sbOpacityDown;
+        private readonly Storyboard _sbOpacityUp;
+        private readonly Storyboard _sbOpacityUpRightArrow;
+        private readonly Duration _thicknessDuration = new Duration(TimeSpan.FromMilliseconds(300));
+        private Point _lastMousePosition;
+        private DateTime _lastMouseMoveTime = DateTime.UtcNow;
+        private ScreenState _screenState = ScreenState.Normal;
+        // The programme notice that OnMediaStarted shows; nothing on this page sets it.
+        private string _epgItemTemp = null;
+        private readonly string _playbackFinishedString = "Playback finished";
+        private readonly string _repeatOneString = "Repeat one";
+        private readonly string _repeatAllString = "Repeat all";
+        private readonly string _playerPlayingString = "Playing";
+        private string _notificationMessage;
+        private string _epgNotification;
+        private Visibility _mediaLoadedVisibility = Visibility.Collapsed;
+        private M3UEntry _currentEntry;
+
+        /// <summary>
+        /// Initializes the page and plays the first of the given files and addresses.
+        /// </summary>
+        /// <param name="paths">The command line's files and addresses.</param>
+        public LocalPlayer(string[] paths)
+        {
+            InitializeComponent();
+            DataContext = this;
+            _sbOpacityDown = (Storyboard)FindResource("SbOpacityDown");
+            _sbOpacityUp = (Storyboard)FindResource("SbOpacityUp");
+            _sbOpacityUpRightArrow = (Storyboard)FindResource("SbOpacityUpRightArrow");
+
+            // mpv raises its events off the UI thread.
+            _player = new Player(Videoview);
+            _player.MediaStarted += (o, e) => DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                OnMediaStarted();
+                TrackInfoOpen();
+            });
+            _player.EndFile += (o, e) => DispatcherHelper.CheckBeginInvokeOnUI(OnEndFile);
+
+            _mouseMoveTimer.Tick += OnMouseMoveTimerOnTick;
+            _clockTimer.Tick += ClockTimerOnTick;
+            _clockTimer.Start();
+
+            _liveCollectionEntry = new ObservableRangeCollection<M3UEntry>(M3UEntry.FromPaths(paths));
+            RightPanel.ItemsSource = _liveCollectionEntry;
+            // The page must hold keyboard focus for Ctrl+V to reach its Paste binding.
+            Loaded += (o, e) => Focus();
+            if (_liveCollectionEntry.Count > 0)
+                PlayAsync(_liveCollectionEntry[0]);
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string NotificationMessage { get => _notificationMessage; set => SetProperty(ref _notificationMessage, value); }
+
+        public string EpgNotification { get => _epgNotification; set => SetProperty(ref _epgNotification, value); }
+
+        /// <summary>Collapsed until media starts.</summary>
+        public Visibility MediaLoadedVisibility { get => _mediaLoadedVisibility; set => SetProperty(ref _mediaLoadedVisibility, value); }
+
+        public M3UEntry CurrentEntry { get => _currentEntry; set => SetProperty(ref _currentEntry, value); }
+
+        /// <summary>True while the play list is open.</summary>
+        public bool TogglePlaylist { get; set; }
+
+        private void SetProperty<T>(ref T field, T value, [CallerMemberName] string name = null)
+        {
+            field = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+
         #region Update Window
 
         /// <summary>
@@ -338,6 +415,95 @@ namespace belreren.Pages.VideoPlayer
 
             NotificationMessage = _playerPlayingString + ResourceDecoder.DecodeString(-615433774) + _player.MediaTitle;
             Log.Write(ResourceDecoder.DecodeString(-615444312) + _player.MediaTitle + ResourceDecoder.DecodeString(-615444225) + _player.CurrentUrl + ResourceDecoder.DecodeString(-615432663));
+        }
+
+        /// <summary>Called when the media ends: repeats it, moves on or finishes, by the setting.</summary>
+        private void OnEndFile()
+        {
+            switch (ConfigMng.Instance.Repeat)
+            {
+                case RepeatEnum.One:
+                    OnRepeatOne();
+                    break;
+                case RepeatEnum.All:
+                    OnRepeatAll();
+                    break;
+                default:
+                    OnPlaybackFinished();
+                    break;
+            }
+        }
+
+        private async void PlayAsync(M3UEntry entry)
+        {
+            CurrentEntry = entry;
+            FullChannelName.Text = entry.Title;
+            await _player.LoadAsync(entry.Url);
+        }
+
+        /// <summary>Plays the next or previous entry, wrapping around.</summary>
+        private void MoveCurrent(bool next)
+        {
+            // The one-based Index is used, not a search of the list, because a clipboard entry
+            // stands in the list as a clone.
+            var count = _liveCollectionEntry.Count;
+            var position = next ? CurrentEntry.Index % count : (CurrentEntry.Index + count - 2) % count;
+            PlayAsync(_liveCollectionEntry[position]);
+        }
+
+        private void ResetPlayer()
+        {
+            _player.Stop();
+            TrackInfoClear();
+            ItemSubDownload.IsEnabled = MenuRecording.IsEnabled = AspectMenu.IsEnabled = CropMenu.IsEnabled = false;
+            MediaLoadedVisibility = Visibility.Collapsed;
+            EpgNotification = String.Empty;
+        }
+
+        private void TrackInfoClear()
+        {
+            foreach (var menu in new[] { VideoTrackMenu, AudioTrackMenu, SubTrackMenu })
+            {
+                menu.Items.Clear();
+                menu.IsEnabled = false;
+            }
+        }
+
+        private void OnVideoTrackChecked(object o, RoutedEventArgs e) => _player.VideoTrack = (int)((FrameworkElement)e.OriginalSource).Tag;
+
+        private void OnAudioTrackChecked(object o, RoutedEventArgs e) => _player.AudioTrack = (int)((FrameworkElement)e.OriginalSource).Tag;
+
+        private void OnSubTrackChecked(object o, RoutedEventArgs e) => _player.SubtitleTrack = (int)((FrameworkElement)e.OriginalSource).Tag;
+
+        private void ToggleFullscreen()
+        {
+            // The window is frameless, so maximized fills the screen.
+            _screenState = _screenState == ScreenState.Fullscreen ? ScreenState.Normal : ScreenState.Fullscreen;
+            Window.GetWindow(this).WindowState = _screenState == ScreenState.Fullscreen ? WindowState.Maximized : WindowState.Normal;
+        }
+
+        private void ResetPlaylists()
+        {
+            RightPanel.Visibility = Visibility.Collapsed;
+            BorderShowList.Visibility = Visibility.Visible;
+            TogglePlaylist = false;
+        }
+
+        private void OnBorderShowListMouseDown(object o, MouseButtonEventArgs e)
+        {
+            RightPanel.Visibility = Visibility.Visible;
+            BorderShowList.Visibility = Visibility.Collapsed;
+            TogglePlaylist = true;
+        }
+
+        /// <summary>Ctrl+V: plays the clipboard's text as a new entry.</summary>
+        private void OnPaste(object o, ExecutedRoutedEventArgs e)
+        {
+            var text = Clipboard.GetText().Trim();
+            if (text.IsEmpty()) return;
+            var entry = new M3UEntry { Index = _liveCollectionEntry.Count + 1, Title = text, Url = text, UrlType = UrlTypeEnum.Clipboard };
+            _liveCollectionEntry.Add(entry);
+            PlayAsync(entry);
         }
     }
 }
