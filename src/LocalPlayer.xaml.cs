@@ -272,16 +272,16 @@ namespace belreren.Pages.VideoPlayer
             // The menus are emptied first so that tracks from earlier media do not pile up across
             // calls.
             TrackInfoClear();
-            var tList = _player.TrackList;
-            if (tList == null || tList.Count <= 0) return;
+            var trackList = _player.TrackList;
+            if (trackList == null || trackList.Count <= 0) return;
             // A menu is filled and enabled only when there is more than one track of that type,
             // because a single track leaves nothing to choose.
-            if (tList.TryGetValue(TrackType.Video, out var v) && v != null && v.Count > 1)
+            if (trackList.TryGetValue(TrackType.Video, out var v) && v != null && v.Count > 1)
             {
                 var videoTrack = _player.VideoTrack;
                 v.ForEach(i =>
                 {
-                    var _tControl = new RadioButton
+                    var trackButton = new RadioButton
                     {
                         GroupName = ResourceDecoder.DecodeString(-62982620),
                         Content = i.Value,
@@ -293,18 +293,18 @@ namespace belreren.Pages.VideoPlayer
                     // The radio button for the track mpv currently uses starts checked. Its Tag
                     // holds the track key for later selection.
                     if (videoTrack == i.Key)
-                        _tControl.IsChecked = true;
-                    VideoTrackMenu.Items.Add(_tControl);
+                        trackButton.IsChecked = true;
+                    VideoTrackMenu.Items.Add(trackButton);
                 });
                 VideoTrackMenu.IsEnabled = true;
             }
 
-            if (tList.TryGetValue(TrackType.Audio, out var a) && a != null && a.Count > 1)
+            if (trackList.TryGetValue(TrackType.Audio, out var a) && a != null && a.Count > 1)
             {
                 var audioTrack = _player.AudioTrack;
                 a.ForEach(i =>
                 {
-                    var _tControl = new RadioButton
+                    var trackButton = new RadioButton
                     {
                         GroupName = ResourceDecoder.DecodeString(-62982623),
                         Content = i.Value,
@@ -314,18 +314,18 @@ namespace belreren.Pages.VideoPlayer
                         Tag = i.Key
                     };
                     if (audioTrack == i.Key)
-                        _tControl.IsChecked = true;
-                    AudioTrackMenu.Items.Add(_tControl);
+                        trackButton.IsChecked = true;
+                    AudioTrackMenu.Items.Add(trackButton);
                 });
                 AudioTrackMenu.IsEnabled = true;
             }
 
-            if (tList.TryGetValue(TrackType.Subtitle, out var s) && s != null && s.Count > 1)
+            if (trackList.TryGetValue(TrackType.Subtitle, out var s) && s != null && s.Count > 1)
             {
                 var subtitleTrack = _player.SubtitleTrack;
                 s.ForEach(i =>
                 {
-                    var _tControl = new RadioButton
+                    var trackButton = new RadioButton
                     {
                         GroupName = ResourceDecoder.DecodeString(-62982617),
                         Content = i.Value,
@@ -335,8 +335,8 @@ namespace belreren.Pages.VideoPlayer
                         Tag = i.Key
                     };
                     if (subtitleTrack == i.Key)
-                        _tControl.IsChecked = true;
-                    SubTrackMenu.Items.Add(_tControl);
+                        trackButton.IsChecked = true;
+                    SubTrackMenu.Items.Add(trackButton);
                 });
                 SubTrackMenu.IsEnabled = true;
             }
