@@ -205,7 +205,7 @@ namespace belreren.Pages.VideoPlayer
                         var sb = _sbOpacityDown.Clone();
                         // The border is collapsed and the cursor hidden only after the fade ends,
                         // so the fade-out is visible rather than cut short.
-                        sb.Completed += (@do, ev) =>
+                        sb.Completed += (o, args) =>
                         {
                             BorderShowList.Visibility = Visibility.Hidden;
                             Cursor = Cursors.None;
