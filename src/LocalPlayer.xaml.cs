@@ -125,10 +125,7 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (ConfigMng.Instance.AutohidePlaylist)
                         {
-                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                            {
-                                ResetPlaylists();
-                            });
+                            DispatcherHelper.CheckBeginInvokeOnUI(ResetPlaylists);
                         }
                     }
 
