@@ -353,7 +353,7 @@ namespace belreren.Pages.VideoPlayer
         }
 
         /// <summary>
-        /// Called when repeat one.
+        /// Called when the media ends with repeat one set.
         /// </summary>
         private void OnRepeatOne()
         {
@@ -362,7 +362,7 @@ namespace belreren.Pages.VideoPlayer
         }
 
         /// <summary>
-        /// Called when [repeat all].
+        /// Called when the media ends with repeat all set.
         /// </summary>
         private void OnRepeatAll()
         {
@@ -375,7 +375,7 @@ namespace belreren.Pages.VideoPlayer
 
 
         /// <summary>
-        /// Called when [media started].
+        /// Called when the media has started.
         /// </summary>
         private void OnMediaStarted()
         {
